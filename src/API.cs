@@ -84,6 +84,15 @@ namespace com.evrenia.roedroid
 		}
 
 		/// <summary>
+		/// The request and what came of it, for the error log.
+		/// </summary>
+		public string GetErrorInfo()
+		{
+			return string.Format("url:{0} responseCode:{1} responseMessage:{2} error:{3}",
+				URL, ResponseCode, ResponseMessage, ErrorInfo == null ? "" : ErrorInfo.Message);
+		}
+
+		/// <summary>
 		/// Implement this method to perform a potentially long-running operation on a background
 		/// thread. Subclasses must implement this method.
 		/// </summary>

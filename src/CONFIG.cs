@@ -16,6 +16,7 @@ namespace com.evrenia.roedroid
 		public const string StagingUrl = "https://staging.game.example";
 		public const string SENDER_ID = "YOUR_GCM_SENDER_ID";
 		public const string FLURRYAPIKEY = "YOUR_FLURRY_API_KEY";
+		public const string BILLING_PUBLIC_KEY = "YOUR_GOOGLE_PLAY_LICENSE_KEY";
 
 		// FACEBOOK
 		public const string FBAPPID = "YOUR_FACEBOOK_APP_ID";

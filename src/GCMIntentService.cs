@@ -151,7 +151,7 @@ namespace com.evrenia.roedroid
 			string time = (intent.GetStringExtra("time"));  // current system time of cloud
 			string title = intent.GetStringExtra("title");
 			// Falls back to the app name when no title is sent.
-			if (title == null) title = this.GetString(Resource.String.app_name);
+			if (title == null) title = this.GetString(Resource.String.ROE);
 			string msg = (intent.GetStringExtra("msg"));     // notification message
 			string action = intent.GetStringExtra("action");
 			int id = int.Parse(intent.GetStringExtra("id"));

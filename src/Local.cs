@@ -21,13 +21,13 @@ namespace com.evrenia.roedroid
 		protected override void OnCreate(Bundle bundle)
 		{
 			base.OnCreate(bundle);
-			SetContentView(Resource.Layout.localsettings);
+			SetContentView(Resource.Layout.Local);
 			
 			// The layout holds an AutoCompleteTextView, but only its TextView members are used.
-			_localUrl = FindViewById<AutoCompleteTextView>(Resource.Id.local_url);
+			_localUrl = FindViewById<AutoCompleteTextView>(Resource.Id._localurl);
 			_localUrl.Text = Settings.LocalUrl;
 
-			_ok = FindViewById<Button>(Resource.Id.local_ok);
+			_ok = FindViewById<Button>(Resource.Id._ok);
 			_ok.Click += new EventHandler(_ok_Click);
 		}
 

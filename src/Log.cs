@@ -98,6 +98,7 @@ namespace com.evrenia.roedroid
                   Settings.UId,
                   ToClassName(cls)
                 );
+                global::Android.Util.Log.Error("ROEDroid", string.Format("{0}{1} {2}", x, message, exception));
         }
 
         /// <summary>
@@ -110,6 +111,7 @@ namespace com.evrenia.roedroid
 
         public static void Info(object cls, string message)
         {
+            global::Android.Util.Log.Info("ROEDroid", string.Format("{0}: {1}", ToClassName(cls), message));
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Collections.Generic;
 
 using Android.OS;
 using Android.App;
@@ -12,6 +13,7 @@ using Android.Media;
 using Android.Widget;
 using Android.Content.PM;
 using Android.Views;
+using Xamarin.InAppBilling;
 
 namespace com.evrenia.roedroid {
 	public class ROEWebChromeClient : WebChromeClient {
@@ -611,5 +613,399 @@ namespace com.evrenia.roedroid {
 
         }
     }
+
+	[Activity(Label = "@string/ROE", ScreenOrientation = ScreenOrientation.Portrait, Icon = "@drawable/icon", Theme = "@style/Theme.Main", LaunchMode = LaunchMode.SingleTop)]
+	public class MainActivity : Activity, GestureDetector.IOnGestureListener {
+
+		const int LocalRequestCode = 1;
+
+		RelativeLayout _layout;
+		ProgressBar _progress;
+		TextView _version;
+		ROEWebView _mainWebView;
+		List<ROEWebView> _popups = new List<ROEWebView> ();
+		Media _media;
+		InAppBillingServiceConnection _serviceConnection;
+		bool _hideDevMenu = false;
+
+		public int MainWebViewId {
+			get {
+				return Resource.Id._mainwebview;
+			}
+		}
+
+		ROEWebView CurrentWebView {
+			get {
+				return _popups.Count > 0 ? _popups [_popups.Count - 1] : _mainWebView;
+			}
+		}
+
+		#region Lifecycle
+
+		protected override void OnCreate (Bundle bundle) {
+
+			base.OnCreate (bundle);
+			Log.Info (this, "OnCreate");
+
+			SetContentView (Resource.Layout.Main);
+			_layout = FindViewById<RelativeLayout> (Resource.Id._layout);
+			_progress = FindViewById<ProgressBar> (Resource.Id._progress);
+			_version = FindViewById<TextView> (Resource.Id._version);
+			_version.Text = Settings.Version;
+
+			_mainWebView = new ROEWebView (this);
+			_mainWebView.Id = MainWebViewId;
+			_layout.AddView (_mainWebView);
+
+			_media = new Media (this);
+
+			_serviceConnection = new InAppBillingServiceConnection (this, CONFIG.BILLING_PUBLIC_KEY);
+			_serviceConnection.OnConnected += () => {
+				Log.Info (this, "Billing connected");
+				_serviceConnection.BillingHandler.OnProductPurchased += OnProductPurchased;
+			};
+			_serviceConnection.Connect ();
+
+			if (Settings.Target == Settings.TargetEnum.Staging) {
+				FB.PublicInstallAync_Stg (this);
+			} else {
+				FB.PublicInstallAync (this);
+			}
+
+			if (Settings.Music) {
+				_media.PlayMusic (true);
+			}
+
+			Start ();
+		}
+
+		protected override void OnNewIntent (Intent intent) {
+			base.OnNewIntent (intent);
+			Log.Info (this, string.Format ("OnNewIntent: action:{0} attacktime:{1}", intent.Action, intent.GetStringExtra ("attacktime")));
+		}
+
+		protected override void OnPause () {
+			base.OnPause ();
+			_media.PauseMusic ();
+		}
+
+		protected override void OnResume () {
+			base.OnResume ();
+			_media.ResumeMusic ();
+		}
+
+		protected override void OnDestroy () {
+			Log.Info (this, "OnDestroy");
+			_media.StopMusic ();
+			_media.Dispose ();
+			_serviceConnection.Disconnect ();
+			base.OnDestroy ();
+		}
+
+		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data) {
+			base.OnActivityResult (requestCode, resultCode, data);
+			Log.Info (this, string.Format ("OnActivityResult: requestCode:{0} resultCode:{1}", requestCode, resultCode));
+
+			if (requestCode == LocalRequestCode) {
+				if (resultCode == Result.Ok) {
+					Start ();
+				}
+			} else if (_serviceConnection.Connected) {
+				_serviceConnection.BillingHandler.HandleActivityResult (requestCode, resultCode, data);
+			}
+		}
+
+		public override bool OnKeyDown (Keycode keyCode, KeyEvent e) {
+			switch (keyCode) {
+			case Keycode.VolumeUp:
+				_media.VolumeUp ();
+				return true;
+			case Keycode.VolumeDown:
+				_media.VolumeDown ();
+				return true;
+			}
+			return base.OnKeyDown (keyCode, e);
+		}
+
+		#endregion
+
+		#region Navigation
+
+		public void Start () {
+			Log.Info (this, string.Format ("Start: {0}", Settings.LoginUrl));
+			RunOnUiThread (new ROEAction (delegate {
+				while (_popups.Count > 0) {
+					CloseCurrWebView ();
+				}
+				_mainWebView.LoadUrl (Settings.LoginUrl);
+			}, null));
+		}
+
+		public void Restart () {
+			Log.Info (this, "Restart");
+			RunOnUiThread (new ROEAction (delegate {
+				Recreate ();
+			}, null));
+		}
+
+		public void DeepRefresh () {
+			Log.Info (this, "DeepRefresh");
+			ClearCache ();
+			Start ();
+		}
+
+		public void Reset () {
+			Log.Info (this, "Reset");
+			Settings.LoginType = "";
+			DeepRefresh ();
+		}
+
+		public void OpenUrlInBrowser (string url) {
+			Log.Info (this, string.Format ("OpenUrlInBrowser: {0}", url));
+			StartActivity (new Intent (Intent.ActionView, Android.Net.Uri.Parse (url)));
+		}
+
+		public void RateApp () {
+			RunOnUiThread (new ROEAction (delegate {
+				try {
+					StartActivity (new Intent (Intent.ActionView, Android.Net.Uri.Parse ("market://details?id=" + PackageName)));
+				} catch (ActivityNotFoundException) {
+					Util.ShowPlayStoreNotInstalledAlert (this);
+				}
+			}, null));
+		}
+
+		#endregion
+
+		#region Web views
+
+		public ROEWebView NewWebView () {
+			ROEWebView view = new ROEWebView (this);
+			view.Id = View.GenerateViewId ();
+			_layout.AddView (view);
+			_popups.Add (view);
+			Log.Info (this, string.Format ("NewWebView: id:{0} popups:{1}", view.Id, _popups.Count));
+			return view;
+		}
+
+		public void CloseCurrWebView () {
+			if (_popups.Count == 0) {
+				return;
+			}
+			ROEWebView view = _popups [_popups.Count - 1];
+			_popups.Remove (view);
+			_layout.RemoveView (view);
+			view.Destroy ();
+			Log.Info (this, string.Format ("CloseCurrWebView: id:{0} popups:{1}", view.Id, _popups.Count));
+		}
+
+		public void closeWindow (string js) {
+			RunOnUiThread (new ROEAction (delegate {
+				CloseCurrWebView ();
+				_mainWebView.LoadJS (js);
+			}, null));
+		}
+
+		public void ExecInMainView (string js) {
+			RunOnUiThread (new ROEAction (delegate {
+				_mainWebView.LoadJS (js);
+			}, null));
+		}
+
+		public void ExecInCurrentView (string js) {
+			RunOnUiThread (new ROEAction (delegate {
+				CurrentWebView.LoadJS (js);
+			}, null));
+		}
+
+		public void ClearCache () {
+			RunOnUiThread (new ROEAction (delegate {
+				_mainWebView.ClearCache (true);
+				foreach (ROEWebView view in _popups) {
+					view.ClearCache (true);
+				}
+			}, null));
+		}
+
+		public void DoProgress (bool show) {
+			_progress.Visibility = show ? ViewStates.Visible : ViewStates.Gone;
+		}
+
+		public void DoProgress (int progress) {
+			_progress.Progress = progress;
+		}
+
+		public void LongToastOnUIThread (string msg) {
+			RunOnUiThread (new ROEAction (delegate (object param) {
+				Toast.MakeText (this, (string)param, ToastLength.Long).Show ();
+			}, msg));
+		}
+
+		#endregion
+
+		#region Sound
+
+		public bool PlayMusic (bool play) {
+			return _media.PlayMusic (play);
+		}
+
+		public bool isMusicPlaying () {
+			return _media.isMusicPlaying ();
+		}
+
+		public void PlaySFX (int sfx) {
+			_media.PlaySFX (sfx);
+		}
+
+		#endregion
+
+		#region Store
+
+		public bool Purchase (string item) {
+			Log.Info (this, string.Format ("Purchase: {0} connected:{1}", item, _serviceConnection.Connected));
+			if (_serviceConnection.Connected) {
+				_serviceConnection.BillingHandler.BuyProduct (item, ItemType.Product, "");
+				return true;
+			}
+			RunOnUiThread (new ROEAction (delegate {
+				Util.ShowPlayStoreNotInstalledAlert (this);
+			}, null));
+			return false;
+		}
+
+		async void OnProductPurchased (int response, Purchase purchase, string purchaseData, string purchaseSignature) {
+			Log.Event (Log.EventTypeEnum.STORE, this, string.Format ("OnProductPurchased: {0}", purchase.ProductId));
+			API.Purchase (purchaseData, purchaseSignature);
+
+			var products = await _serviceConnection.BillingHandler.QueryInventoryAsync (new List<string> { purchase.ProductId }, ItemType.Product);
+			foreach (Product product in products) {
+				var amount = Java.Math.BigDecimal.ValueOf (product.Price_Amount_Micros, 6);
+				var currency = Java.Util.Currency.GetInstance (product.Price_Currency_Code);
+				if (Settings.Target == Settings.TargetEnum.Staging) {
+					FB.LogPurchase_Stg (this, amount, currency, new Bundle ());
+				} else {
+					FB.LogPurchase (this, amount, currency, new Bundle ());
+				}
+			}
+		}
+
+		#endregion
+
+		#region Account
+
+		public void LoggedOn (string level) {
+			Settings.UserLevel = level;
+			Log.Event (Log.EventTypeEnum.USERLEVEL, this, string.Format ("UserLevel: {0}", Settings.UserLevel));
+			GCMIntentService.RegisterForNotifications (this, true);
+			RunOnUiThread (new ROEAction (delegate {
+				InvalidateOptionsMenu ();
+			}, null));
+		}
+
+		public void AccountRecovery (string email) {
+			API.RecAct (email);
+		}
+
+		#endregion
+
+		#region Options menu
+
+		public override bool OnCreateOptionsMenu (IMenu menu) {
+			MenuInflater.Inflate (Resource.Menu.MainMenu, menu);
+			if (Settings.IsTester && !_hideDevMenu) {
+				MenuInflater.Inflate (Resource.Menu.MainMenuD, menu);
+			}
+			return true;
+		}
+
+		public override bool OnOptionsItemSelected (IMenuItem item) {
+			Log.Info (this, string.Format ("OnOptionsItemSelected: {0}", item.ItemId));
+
+			switch (item.ItemId) {
+			case Resource.Id.close:
+				Finish ();
+				break;
+			case Resource.Id.refresh:
+				CurrentWebView.Reload ();
+				break;
+			case Resource.Id.music:
+				PlayMusic (!Settings.Music);
+				break;
+			case Resource.Id.sfx:
+				Settings.SFX = !Settings.SFX;
+				break;
+			case Resource.Id.deeprefresh:
+				DeepRefresh ();
+				break;
+			case Resource.Id.reset:
+				Reset ();
+				break;
+			case Resource.Id.rateapp:
+				RateApp ();
+				break;
+			case Resource.Id.toasttracing:
+				Settings.ToastTracing = !Settings.ToastTracing;
+				break;
+			case Resource.Id.hidedevmenu:
+				_hideDevMenu = true;
+				break;
+			case Resource.Id.production:
+				SetTarget (Settings.TargetEnum.Production);
+				break;
+			case Resource.Id.staging:
+				SetTarget (Settings.TargetEnum.Staging);
+				break;
+			case Resource.Id.testing:
+				SetTarget (Settings.TargetEnum.Testing);
+				break;
+			case Resource.Id.localurl:
+				Settings.Target = Settings.TargetEnum.Local;
+				StartActivityForResult (typeof(Local), LocalRequestCode);
+				break;
+			case Resource.Id.localurltest:
+				Settings.Target = Settings.TargetEnum.LocalTest;
+				StartActivityForResult (typeof(Local), LocalRequestCode);
+				break;
+			default:
+				return base.OnOptionsItemSelected (item);
+			}
+
+			return true;
+		}
+
+		void SetTarget (Settings.TargetEnum target) {
+			Settings.Target = target;
+			Log.Event (Log.EventTypeEnum.TARGET, this, target.ToString ());
+			Start ();
+		}
+
+		#endregion
+
+		#region IOnGestureListener
+
+		public bool OnDown (MotionEvent e) {
+			return false;
+		}
+
+		public bool OnFling (MotionEvent e1, MotionEvent e2, float velocityX, float velocityY) {
+			return false;
+		}
+
+		public void OnLongPress (MotionEvent e) {
+		}
+
+		public bool OnScroll (MotionEvent e1, MotionEvent e2, float distanceX, float distanceY) {
+			return false;
+		}
+
+		public void OnShowPress (MotionEvent e) {
+		}
+
+		public bool OnSingleTapUp (MotionEvent e) {
+			return false;
+		}
+
+		#endregion
+	}
 
 }

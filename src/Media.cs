@@ -8,6 +8,15 @@ using Java.IO;
 namespace com.evrenia.roedroid
 {
 	/// <summary>
+	/// Sound effect ids as the pages pass them to PlaySFX, from 1.
+	/// </summary>
+	public enum Sfxs
+	{
+		UI_ACTIO_CLICK = 1, EVENT_DEATH, EVENT_LEVELUP, EVENT_REWARD, EVENT_SPELL, EVENT_VICTORY,
+		MENUEXIT, BUILDING_ENTER, UI_ACTION_SWIPE, UI_ACTION_SCROLL, UI_ACTION_OPEN
+	}
+
+	/// <summary>
 	/// Owns a SoundPool for effects and one looping MediaPlayer for music. Dispose releases only
 	/// the SoundPool, so StopMusic is what frees the player.
 	/// </summary>
@@ -214,7 +223,7 @@ namespace com.evrenia.roedroid
 			{
 				if (_music == null)
 				{
-					_music = MediaPlayer.Create(_ctx, Resource.Raw.music);
+					_music = MediaPlayer.Create(_ctx, Resource.Raw.m_01A_underscore_loop);
 					_music.SetAudioStreamType(Android.Media.Stream.Music);
 					_music.Looping=true;
                     _music.Start();

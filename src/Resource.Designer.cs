@@ -324,6 +324,9 @@ namespace com.evrenia.roedroid {
 			// aapt resource value: 0x7f050000
 			public const int library_name = 2131034112;
 			
+			// aapt resource value: 0x7f050013
+			public const int title_alert = 2131034131;
+			
 			// aapt resource value: 0x7f05000b
 			public const int login = 2131034123;
 			

@@ -21,7 +21,7 @@ namespace com.evrenia.roedroid
 			Intent newShortcut = new Intent();
 			Intent shortcutIntent = new Intent(this, typeof(Splash));
 			newShortcut.PutExtra(Intent.ExtraShortcutIntent, shortcutIntent);
-			newShortcut.PutExtra(Intent.ExtraShortcutName, GetString(Resource.String.launcher_name));
+			newShortcut.PutExtra(Intent.ExtraShortcutName, GetString(Resource.String.ROE));
 			newShortcut.PutExtra(Intent.ExtraShortcutIconResource, icon);
 			SetResult(Result.Ok, newShortcut);
 			Finish();

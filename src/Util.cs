@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Collections.Generic;
 
 using Android.App;
 using Android.Runtime;
@@ -43,17 +44,17 @@ namespace com.evrenia.roedroid
 
 		public static void ShowNoConnectivityAlert (Context ctx, Action callback)
 		{
-			ShowAlertTryAgainCancel (ctx, Resource.String.err_check_connection, callback);
+			ShowAlertTryAgainCancel (ctx, Resource.String.NoConnectivity, callback);
 		}
 
 		public static void ShowSomethingHappenedAlert (Context ctx, Action callback)
 		{
-			ShowAlertTryAgainCancel (ctx, Resource.String.err_something_happened, callback);
+			ShowAlertTryAgainCancel (ctx, Resource.String.SomethingHappened, callback);
 		}
 
 		public static void ShowPlayStoreNotInstalledAlert (Context ctx)
 		{
-			ShowAlertOK (ctx, Resource.String.err_playstore_isnt_installed, null);
+			ShowAlertOK (ctx, Resource.String.NoPlayStore, null);
 		}
 
 		static void ShowAlertOK (Context ctx, int errResId, Action callback)
@@ -62,7 +63,7 @@ namespace com.evrenia.roedroid
 			builder.SetMessage (ctx.GetString (errResId));
 			builder.SetTitle (ctx.GetString (Resource.String.title_alert));
 			builder.SetIcon (Android.Resource.Drawable.IcDialogAlert);
-			builder.SetPositiveButton (ctx.GetString (Resource.String.cmd_ok), (sender, e) => {
+			builder.SetPositiveButton (ctx.GetString (Resource.String.OK), (sender, e) => {
 				// The callback may be null, as the Play Store alert passes.
 				if (callback != null) {
 					callback ();
@@ -78,17 +79,41 @@ namespace com.evrenia.roedroid
 			builder.SetTitle (ctx.GetString (Resource.String.title_alert));
 			builder.SetIcon (Android.Resource.Drawable.IcDialogAlert);
 			// The callback runs only on Try again, so retrying is the caller's job.
-			builder.SetPositiveButton (ctx.GetString (Resource.String.cmd_tryagain), (sender, e) => {
+			builder.SetPositiveButton (ctx.GetString (Resource.String.TryAgain), (sender, e) => {
 				if (callback != null) {
 					callback ();
 				}
 			});
 			// Cancel only closes the dialog, and the callback is never run from it.
-			builder.SetNegativeButton (ctx.GetString (Resource.String.cmd_cancel), (sender, e) => {
+			builder.SetNegativeButton (ctx.GetString (Resource.String.Cancel), (sender, e) => {
 			});
 			builder.Show ();
 		}
 	}
 
 	public delegate void ROEActionDelegate (object param);
+
+	public static class UriExtensions
+	{
+		/// <summary>
+		/// The request name: "login" for roe://login?type=fb&amp;page=p.
+		/// </summary>
+		public static string ParseUrl (this System.Uri uri)
+		{
+			return uri.Host;
+		}
+
+		/// <summary>
+		/// The query's pairs, unescaped: type=fb and page=p for roe://login?type=fb&amp;page=p.
+		/// </summary>
+		public static Dictionary<string, string> ParseQueryString (this System.Uri uri)
+		{
+			var values = new Dictionary<string, string> ();
+			foreach (var pair in uri.Query.TrimStart ('?').Split (new [] { '&' }, StringSplitOptions.RemoveEmptyEntries)) {
+				var kv = pair.Split (new [] { '=' }, 2);
+				values [System.Uri.UnescapeDataString (kv [0])] = kv.Length > 1 ? System.Uri.UnescapeDataString (kv [1]) : "";
+			}
+			return values;
+		}
+	}
 }
