@@ -128,13 +128,14 @@ namespace Android.App
 	{
 		public string Title, Message;
 		public int Icon;
+		public Activity Owner;
 		public (string Text, EventHandler<DialogClickEventArgs> Handler) Positive, Negative;
 
 		public class Builder
 		{
 			readonly AlertDialog _dialog = new AlertDialog ();
 
-			public Builder (Android.Content.Context context) { }
+			public Builder (Android.Content.Context context) { _dialog.Owner = context as Activity; }
 			public Builder SetMessage (string message) { _dialog.Message = message; return this; }
 			public Builder SetTitle (string title) { _dialog.Title = title; return this; }
 			public Builder SetIcon (int iconId) { _dialog.Icon = iconId; return this; }

@@ -209,8 +209,13 @@ namespace StandIn
 
 		public Activity Top { get { return Stack.LastOrDefault (); } }
 
+		/// <summary>Starts the launcher activity, or brings the running app to the front.</summary>
 		public void Launch ()
 		{
+			if (Stack.Count > 0) {
+				Resume ();
+				return;
+			}
 			var launcher = App.GetTypes ().Single (t => t.GetCustomAttribute<ActivityAttribute> ()?.MainLauncher == true);
 			StartActivity (null, new Intent (Application.Context, launcher), -1);
 		}
@@ -265,6 +270,7 @@ namespace StandIn
 			if (!Stack.Remove (activity)) return;
 			if (activity.Resumed) activity.DoPause ();
 			activity.DoDestroy ();
+			Dialogs.RemoveAll (d => d.Owner == activity);
 			Print ("ActivityManager: destroyed " + activity.GetType ().Name);
 			if (activity.Request >= 0) {
 				if (activity.Caller != null && Stack.Contains (activity.Caller))
@@ -459,7 +465,7 @@ namespace StandIn
 		public void PressButton (bool positive)
 		{
 			Run (() => {
-				var dialog = Dialogs.LastOrDefault ();
+				var dialog = Dialogs.LastOrDefault (d => d.Owner == Top);
 				if (dialog == null) return;
 				Dialogs.Remove (dialog);
 				(positive ? dialog.Positive : dialog.Negative).Handler?.Invoke (dialog, new DialogClickEventArgs (positive ? -1 : -2));
@@ -535,7 +541,7 @@ namespace StandIn
 						.Append (w.Scripts.Count > 0 ? " last-js=" + w.Scripts.Last () : "");
 					sb.AppendLine ();
 				}
-				foreach (var d in Dialogs)
+				foreach (var d in Dialogs.Where (d => d.Owner == Top))
 					sb.AppendLine (string.Format ("  dialog \"{0}\": {1} [{2}] [{3}]", d.Title, d.Message, d.Positive.Text, d.Negative.Text));
 				foreach (var t in Toasts) sb.AppendLine ("  toast: " + t);
 				Toasts.Clear ();
