@@ -199,7 +199,10 @@ namespace Android.Webkit
 				string description = null;
 				var ssl = false;
 				try {
-					if (!url.StartsWith ("http://") && !url.StartsWith ("https://")) {
+					if (!Device.Current.Online) {
+						error = ClientError.HostLookup;
+						description = "net::ERR_INTERNET_DISCONNECTED";
+					} else if (!url.StartsWith ("http://") && !url.StartsWith ("https://")) {
 						error = ClientError.UnsupportedScheme;
 						description = "net::ERR_UNKNOWN_URL_SCHEME";
 					} else {

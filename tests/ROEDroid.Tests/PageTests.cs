@@ -34,6 +34,7 @@ namespace ROEDroid.Tests
 				phone.Device.Link ("market://details?id=other.app");
 				phone.Device.Link ("http://elsewhere.example/page");
 				Assert.Equal (new [] { "market://details?id=other.app", "http://elsewhere.example/page" }, phone.Device.Opened);
+				phone.Device.Online = false;
 				phone.Device.Link ("https://www.facebook.com/groups");
 				Assert.Equal ("https://m.facebook.com/groups", phone.Main.Url);
 				phone.Device.Open (url + "/popup.aspx");
