@@ -55,6 +55,7 @@ namespace StandIn
 		readonly Thread _main;
 		int _pending;
 		int _registrations;
+		int _soundsShown;
 
 		#region Boot
 
@@ -547,6 +548,8 @@ namespace StandIn
 				Toasts.Clear ();
 				foreach (var n in Notifications)
 					sb.AppendLine (string.Format ("  notification {0}: \"{1}\" {2} defaults:{3} flags:{4}", n.Key, n.Value.Title, n.Value.Text, n.Value.Defaults, n.Value.Flags));
+				lock (Sounds) foreach (var s in Sounds.Skip (_soundsShown)) sb.AppendLine ("  played: " + s);
+				_soundsShown = Sounds.Count;
 				if (Music != null) sb.AppendLine (string.Format ("  music: {0} playing:{1} looping:{2}", Music.Name, Music.IsPlaying, Music.Looping));
 				foreach (var w in Power.Locks.Where (l => l.IsHeld)) sb.AppendLine ("  wake lock held: " + w.Tag);
 			});
