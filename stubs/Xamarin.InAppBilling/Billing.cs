@@ -25,14 +25,12 @@ namespace Xamarin.InAppBilling
 	public static class ItemType
 	{
 		public const string Product = "inapp";
-		public const string Subscription = "subs";
 	}
 
 	public class Product
 	{
 		public string ProductId { get; set; }
 		public string Type { get; set; }
-		public string Price { get; set; }
 		public long Price_Amount_Micros { get; set; }
 		public string Price_Currency_Code { get; set; }
 	}
@@ -69,7 +67,6 @@ namespace Xamarin.InAppBilling
 		internal BillingHandler (Activity activity) { _activity = activity; }
 
 		public event OnProductPurchasedDelegate OnProductPurchased;
-		public event Action OnUserCanceled;
 
 		/// <summary>Play's buy flow: the result comes back to the activity's OnActivityResult.</summary>
 		public void BuyProduct (string sku, string itemType, string payload)
@@ -107,7 +104,6 @@ namespace Xamarin.InAppBilling
 			if (requestCode != PurchaseRequestCode) return;
 			if (resultCode != Result.Ok || data.GetStringExtra ("RESPONSE_CODE") != "0") {
 				Device.Current.Print ("Play billing: not paid, the user cancelled");
-				OnUserCanceled?.Invoke ();
 				return;
 			}
 			var json = data.GetStringExtra ("INAPP_PURCHASE_DATA");
