@@ -162,7 +162,7 @@ namespace Android.App
 	}
 
 	[Flags]
-	public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000 }
+	public enum PendingIntentFlags { OneShot = 0x40000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000 }
 
 	public class PendingIntent : Java.Lang.Object, IParcelable
 	{
@@ -246,7 +246,7 @@ namespace Android.Content
 	public enum FileCreationMode { Private = 0 }
 
 	[Flags]
-	public enum ActivityFlags { ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000 }
+	public enum ActivityFlags { ClearTop = 0x4000000, SingleTop = 0x20000000 }
 
 	public abstract class Context : Java.Lang.Object
 	{
@@ -334,11 +334,10 @@ namespace Android.Content
 
 	public abstract class BroadcastReceiver : Java.Lang.Object
 	{
-		public Android.App.Result ResultCode { get; private set; }
-
 		public abstract void OnReceive (Context context, Intent intent);
 
-		public void SetResult (Android.App.Result code, string data, Bundle extras) { ResultCode = code; }
+		/// <summary>Only ordered broadcasts carry a result, and the device sends none.</summary>
+		public void SetResult (Android.App.Result code, string data, Bundle extras) { }
 	}
 
 	public interface ISharedPreferencesEditor

@@ -15,7 +15,7 @@ namespace Android.OS
 {
 	public interface IParcelable { }
 
-	public enum BuildVersionCodes { IceCreamSandwich = 14, JellyBean = 16, Kitkat = 19 }
+	public enum BuildVersionCodes { Kitkat = 19 }
 
 	public static class Build
 	{
@@ -194,9 +194,8 @@ namespace Android.Net.Http
 
 	public class SslError : Java.Lang.Object
 	{
-		public SslError (SslErrorType error, string url) { PrimaryError = error; Url = url; }
+		public SslError (SslErrorType error) { PrimaryError = error; }
 		public SslErrorType PrimaryError { get; private set; }
-		public string Url { get; private set; }
 	}
 }
 
@@ -219,7 +218,7 @@ namespace Android.Provider
 
 namespace Android.Media
 {
-	public enum Stream { VoiceCall = 0, System = 1, Ring = 2, Music = 3 }
+	public enum Stream { Music = 3 }
 
 	/// <summary>Loads raw resources and shows on the device what plays.</summary>
 	public class SoundPool : Java.Lang.Object
@@ -294,7 +293,6 @@ namespace Android.Graphics
 {
 	public struct Color
 	{
-		public int Argb;
 		public static Color Transparent { get { return new Color (); } }
 	}
 
@@ -405,7 +403,7 @@ namespace Java.Math
 
 namespace Java.Net
 {
-	public enum HttpStatus { Ok = 200, NotFound = 404, InternalError = 500 }
+	public enum HttpStatus { Ok = 200, NotFound = 404 }
 
 	public class URL : Java.Lang.Object
 	{

@@ -27,13 +27,12 @@ namespace Android.Views
 		public bool AnimationCacheEnabled { get; set; }
 		public bool LongClickable { get; set; }
 		public bool HapticFeedbackEnabled { get; set; }
-		public Android.Graphics.Color Background { get; private set; }
 
 		public event EventHandler<TouchEventArgs> Touch;
 
 		public static int GenerateViewId () { return System.Threading.Interlocked.Increment (ref _nextId); }
 
-		public void SetBackgroundColor (Android.Graphics.Color color) { Background = color; }
+		public void SetBackgroundColor (Android.Graphics.Color color) { }
 
 		public T FindViewById<T> (int id) where T : View
 		{
@@ -73,7 +72,7 @@ namespace Android.Views
 		}
 	}
 
-	public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
+	public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
 
 	public class MotionEvent : Java.Lang.Object
 	{
@@ -127,28 +126,24 @@ namespace Android.Views
 
 		public class DoubleTapEventArgs : EventArgs
 		{
-			public DoubleTapEventArgs (bool handled, MotionEvent e) { Handled = handled; Event = e; }
-			public bool Handled { get; set; }
+			public DoubleTapEventArgs (bool handled, MotionEvent e) { Event = e; }
 			public MotionEvent Event { get; private set; }
 		}
 
 		public class DoubleTapEventEventArgs : EventArgs
 		{
-			public DoubleTapEventEventArgs (bool handled, MotionEvent e) { Handled = handled; Event = e; }
-			public bool Handled { get; set; }
+			public DoubleTapEventEventArgs (bool handled, MotionEvent e) { Event = e; }
 			public MotionEvent Event { get; private set; }
 		}
 	}
 
-	public enum Keycode { Back = 4, VolumeUp = 24, VolumeDown = 25 }
+	public enum Keycode { VolumeUp = 24, VolumeDown = 25 }
 
-	public enum KeyEventActions { Down = 0, Up = 1 }
+	public enum KeyEventActions { Down = 0 }
 
 	public class KeyEvent : Java.Lang.Object
 	{
-		public KeyEvent (KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
-		public KeyEventActions Action { get; private set; }
-		public Keycode KeyCode { get; private set; }
+		public KeyEvent (KeyEventActions action, Keycode code) { }
 	}
 
 	/// <summary>Builds views from the app's layout XML, or the platform's one-line list item.</summary>

@@ -19,7 +19,7 @@ namespace Android.Webkit
 	[AttributeUsage (AttributeTargets.Method)]
 	public class JavascriptInterfaceAttribute : Attribute { }
 
-	public enum CacheModes { Default = -1, NoCache = 2 }
+	public enum CacheModes { Default = -1 }
 
 	public enum ClientError { Unknown = -1, HostLookup = -2, Connect = -6, Timeout = -8, UnsupportedScheme = -10 }
 
@@ -39,15 +39,13 @@ namespace Android.Webkit
 		public bool UseWideViewPort { get; set; }
 		public bool LoadWithOverviewMode { get; set; }
 		public CacheModes CacheMode { get; set; }
-		public bool SupportMultipleWindows { get; private set; }
 		public bool AppCacheEnabled { get; private set; }
 		public string AppCachePath { get; private set; }
-		public RenderPriority Priority { get; private set; }
 
-		public void SetSupportMultipleWindows (bool support) { SupportMultipleWindows = support; }
+		public void SetSupportMultipleWindows (bool support) { }
 		public void SetAppCacheEnabled (bool flag) { AppCacheEnabled = flag; }
 		public void SetAppCachePath (string appCachePath) { AppCachePath = appCachePath; }
-		public void SetRenderPriority (RenderPriority priority) { Priority = priority; }
+		public void SetRenderPriority (RenderPriority priority) { }
 	}
 
 	public class SslErrorHandler : Java.Lang.Object
@@ -235,7 +233,7 @@ namespace Android.Webkit
 			if (load != _load) return;
 			if (ssl) {
 				var handler = new SslErrorHandler ();
-				WebViewClient.OnReceivedSslError (this, handler, new Android.Net.Http.SslError (Android.Net.Http.SslErrorType.Invalid, url));
+				WebViewClient.OnReceivedSslError (this, handler, new Android.Net.Http.SslError (Android.Net.Http.SslErrorType.Invalid));
 				Device.Current.Print (string.Format ("WebView #{0}: SSL error, load {1}", Id, handler.Cancelled ? "cancelled" : "went on"));
 			} else if (error != null) {
 				WebViewClient.OnReceivedError (this, error.Value, description, url);

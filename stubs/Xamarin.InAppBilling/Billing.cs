@@ -30,20 +30,13 @@ namespace Xamarin.InAppBilling
 	public class Product
 	{
 		public string ProductId { get; set; }
-		public string Type { get; set; }
 		public long Price_Amount_Micros { get; set; }
 		public string Price_Currency_Code { get; set; }
 	}
 
 	public class Purchase
 	{
-		public string OrderId { get; set; }
-		public string PackageName { get; set; }
 		public string ProductId { get; set; }
-		public long PurchaseTime { get; set; }
-		public int PurchaseState { get; set; }
-		public string DeveloperPayload { get; set; }
-		public string PurchaseToken { get; set; }
 	}
 
 	/// <summary>For tests only: what Play answers. Nothing in the app or the example calls it.</summary>
@@ -53,7 +46,7 @@ namespace Xamarin.InAppBilling
 
 		public static void SucceedNextBuy (string productId, long priceMicros, string currency)
 		{
-			Next = new Product { ProductId = productId, Type = ItemType.Product, Price_Amount_Micros = priceMicros, Price_Currency_Code = currency };
+			Next = new Product { ProductId = productId, Price_Amount_Micros = priceMicros, Price_Currency_Code = currency };
 		}
 	}
 

@@ -6,8 +6,6 @@ namespace ROEDroid.Tests
 {
 	public class MediaTests
 	{
-		static int Count (Phone phone, string text) { lock (phone.Device.Logcat) return phone.Device.Logcat.Count (l => l.Contains (text)); }
-
 		[Fact]
 		public void MusicFollowsThePagesChoiceAndTheNextLaunchRemembersIt ()
 		{
@@ -73,7 +71,7 @@ namespace ROEDroid.Tests
 				phone.Device.Pause ();
 				phone.Device.Resume ();
 				phone.Device.Resume ();
-				Assert.Equal (3, Count (phone, "MediaPlayer: playing"));
+				Assert.Equal (3, phone.Device.Logcat.Count (l => l.Contains ("MediaPlayer: playing")));
 			}
 		}
 
