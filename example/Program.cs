@@ -39,6 +39,8 @@ static class Program
 				case "close": device.Close (); break;
 				case "js": device.Js (words[1], words.Skip (2).ToArray ()); break;
 				case "console": device.PageConsole (rest); break;
+				case "quota": device.DatabaseQuota (long.Parse (words[1])); break;
+				case "appcache": device.AppCacheQuota (long.Parse (words[1])); break;
 				case "tap": device.Tap (); break;
 				case "menu": device.OptionsMenu (words.Length > 1 ? words[1] : null); break;
 				case "key": device.Key (words[1]); break;

@@ -40,7 +40,7 @@ namespace com.evrenia.roedroid {
 			Log.Toast (msg);
 
 			try {
-				quotaUpdater.UpdateQuota (0L);
+				quotaUpdater.UpdateQuota (spaceNeeded);
 			} catch (Exception e) {
 				Log.Error (Log.ErrorClassEnum.WEBVIEW, this, "UpdateQuota", e);
 			}
@@ -948,6 +948,7 @@ namespace com.evrenia.roedroid {
 				break;
 			case Resource.Id.hidedevmenu:
 				_hideDevMenu = true;
+				InvalidateOptionsMenu ();
 				break;
 			case Resource.Id.production:
 				SetTarget (Settings.TargetEnum.Production);

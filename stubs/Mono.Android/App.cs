@@ -43,6 +43,7 @@ namespace Android.App
 		internal int Request = -1;
 		internal Result ResultCode = Result.Canceled;
 		internal Android.Content.Intent ResultData;
+		internal Menu OptionsMenu;
 
 		protected virtual void OnCreate (Bundle savedInstanceState) { }
 		protected virtual void OnResume () { }
@@ -106,7 +107,7 @@ namespace Android.App
 
 		public void RegisterForContextMenu (View view) { }
 
-		public void InvalidateOptionsMenu () { }
+		public void InvalidateOptionsMenu () { OptionsMenu = null; }
 	}
 
 	public abstract class Service : Android.Content.Context { }

@@ -50,7 +50,7 @@ namespace StandIn
 
 		readonly Dictionary<int, (string Kind, string Name)> _ids = new Dictionary<int, (string, string)> ();
 		readonly Dictionary<string, string> _strings = new Dictionary<string, string> ();
-		readonly List<(string Name, bool Service, string[] Actions)> _components = new List<(string, bool, string[])> ();
+		readonly List<(string Name, string Kind, string[] Actions)> _components = new List<(string, string, string[])> ();
 		readonly BlockingCollection<Action> _queue = new BlockingCollection<Action> ();
 		readonly Thread _main;
 		int _pending;
@@ -73,8 +73,8 @@ namespace StandIn
 			var manifest = XDocument.Load (Path.Combine (AppDir, "Properties", "AndroidManifest.xml")).Root;
 			Package = (string)manifest.Attribute ("package");
 			VersionName = (string)manifest.Attribute (A + "versionName");
-			foreach (var c in manifest.Descendants ().Where (e => e.Name == "receiver" || e.Name == "service"))
-				_components.Add (((string)c.Attribute (A + "name"), c.Name == "service",
+			foreach (var c in manifest.Descendants ().Where (e => e.Name == "receiver" || e.Name == "service" || e.Name == "activity"))
+				_components.Add (((string)c.Attribute (A + "name"), c.Name.LocalName,
 					c.Descendants ("action").Select (e => (string)e.Attribute (A + "name")).ToArray ()));
 			ResourceType = app.GetType (Package + ".Resource");
 			foreach (var kind in ResourceType.GetNestedTypes ())
@@ -320,7 +320,7 @@ namespace StandIn
 		public void StartService (Intent intent)
 		{
 			if (intent.ClassName != null) {
-				var type = _components.Any (c => c.Service && c.Name == intent.ClassName) ? App.GetType (intent.ClassName) : null;
+				var type = _components.Any (c => c.Kind == "service" && c.Name == intent.ClassName) ? App.GetType (intent.ClassName) : null;
 				if (type == null) {
 					Print ("ActivityManager: unable to start service " + intent.ClassName);
 					return;
@@ -357,7 +357,7 @@ namespace StandIn
 		/// <summary>Delivers the intent to each receiver that the manifest names for its action.</summary>
 		public void SendBroadcast (Intent intent)
 		{
-			foreach (var c in _components.Where (c => !c.Service && c.Actions.Contains (intent.Action)))
+			foreach (var c in _components.Where (c => c.Kind == "receiver" && c.Actions.Contains (intent.Action)))
 				Post (() => ((BroadcastReceiver)Activator.CreateInstance (App.GetType (c.Name))).OnReceive (Application.Context, intent));
 		}
 
@@ -435,6 +435,24 @@ namespace StandIn
 			return result;
 		}
 
+		/// <summary>The page's web database needs size bytes.</summary>
+		public void DatabaseQuota (long size)
+		{
+			Run (() => {
+				var view = CurrentWebView;
+				view.WebChromeClient.OnExceededDatabaseQuota (view.Url, "db", view.Database.Quota, size, view.Database.Quota + view.AppCache.Quota, view.Database);
+			});
+		}
+
+		/// <summary>The page's app cache needs size bytes.</summary>
+		public void AppCacheQuota (long size)
+		{
+			Run (() => {
+				var view = CurrentWebView;
+				view.WebChromeClient.OnReachedMaxAppCacheSize (size, view.Database.Quota + view.AppCache.Quota, view.AppCache);
+			});
+		}
+
 		public void Tap ()
 		{
 			Run (() => {
@@ -476,8 +494,7 @@ namespace StandIn
 		public void OptionsMenu (string item)
 		{
 			Run (() => {
-				var menu = new Menu ();
-				Top.OnCreateOptionsMenu (menu);
+				var menu = CurrentMenu;
 				if (item == null) {
 					foreach (var i in menu.Items) Print (string.Format ("menu: {0} \"{1}\"", Name (i.ItemId), i.Title));
 					return;
@@ -486,6 +503,14 @@ namespace StandIn
 				if (chosen == null) Print ("menu: no item " + item);
 				else Top.OnOptionsItemSelected (chosen);
 			});
+		}
+
+		/// <summary>The top activity's options menu: built once, and again only after InvalidateOptionsMenu.</summary>
+		public Menu CurrentMenu {
+			get {
+				if (Top.OptionsMenu == null) Top.OnCreateOptionsMenu (Top.OptionsMenu = new Menu ());
+				return Top.OptionsMenu;
+			}
 		}
 
 		public void Key (string name)
@@ -504,11 +529,11 @@ namespace StandIn
 			Run (() => ((Button)Find (id)).PerformClick ());
 		}
 
-		/// <summary>The launcher asks the app for a shortcut, as a home screen does.</summary>
+		/// <summary>The launcher asks the activity that the manifest registers for CREATE_SHORTCUT, as a home screen does.</summary>
 		public void Shortcut ()
 		{
-			var type = App.GetTypes ().Single (t => t.Name == "Shortcut");
-			StartActivity (null, new Intent (Application.Context, type), 0);
+			var name = _components.First (c => c.Kind == "activity" && c.Actions.Contains ("android.intent.action.CREATE_SHORTCUT")).Name;
+			StartActivity (null, new Intent (Application.Context, App.GetType (name)), 0);
 			Idle ();
 			var data = HostResult.Data;
 			Print (string.Format ("shortcut: {0} name:{1} icon:{2} intent:{3}", HostResult.Code, data?.GetStringExtra (Intent.ExtraShortcutName),

@@ -136,9 +136,13 @@ namespace Android.Webkit
 		readonly Dictionary<string, Java.Lang.Object> _bridges = new Dictionary<string, Java.Lang.Object> ();
 		int _load;
 
-		public WebView (Context context) : base (context) { }
+		public WebView (Context context) : base (context)
+		{
+			Database = new QuotaUpdater (this, "database");
+			AppCache = new QuotaUpdater (this, "app cache");
+		}
 
-		public WebView (IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base (null) { }
+		public WebView (IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : this ((Context)null) { }
 
 		public WebSettings Settings { get; } = new WebSettings ();
 		public WebViewClient WebViewClient { get; private set; } = new WebViewClient ();
@@ -147,6 +151,7 @@ namespace Android.Webkit
 		public string Title { get; private set; }
 		public readonly List<string> Scripts = new List<string> ();
 		internal HitTestResult Hit;
+		internal readonly QuotaUpdater Database, AppCache;
 
 		public void SetWebViewClient (WebViewClient client) { WebViewClient = client; }
 		public void SetWebChromeClient (WebChromeClient client) { WebChromeClient = client; }
@@ -249,6 +254,26 @@ namespace Android.Webkit
 		public class HitTestResult : Java.Lang.Object
 		{
 			public Android.Webkit.HitTestResult Type { get; set; }
+		}
+
+		/// <summary>Keeps one of the view's storage quotas and prints what the app sets.</summary>
+		internal class QuotaUpdater : Java.Lang.Object, WebStorage.IQuotaUpdater
+		{
+			readonly WebView _view;
+			readonly string _what;
+			internal long Quota;
+
+			internal QuotaUpdater (WebView view, string what)
+			{
+				_view = view;
+				_what = what;
+			}
+
+			public void UpdateQuota (long newQuota)
+			{
+				Quota = newQuota;
+				Device.Current.Print (string.Format ("WebView #{0}: {1} quota now {2}", _view.Id, _what, newQuota));
+			}
 		}
 
 		public class WebViewTransport : Java.Lang.Object

@@ -10,8 +10,8 @@ namespace ROEDroid.Tests
 	{
 		static string[] Items (Phone phone)
 		{
-			var menu = new Menu ();
-			phone.Device.Run (() => phone.Device.Top.OnCreateOptionsMenu (menu));
+			Menu menu = null;
+			phone.Device.Run (() => menu = phone.Device.CurrentMenu);
 			return menu.Items.Select (i => phone.Device.Name (i.ItemId)).ToArray ();
 		}
 

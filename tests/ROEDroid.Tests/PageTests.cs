@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using Android.Webkit;
 using com.evrenia.roedroid;
 using GameServer;
 using Xunit;
@@ -128,24 +127,16 @@ namespace ROEDroid.Tests
 			}
 		}
 
-		class Quota : WebStorage.IQuotaUpdater
-		{
-			public long Value = -1;
-			public void UpdateQuota (long newQuota) { Value = newQuota; }
-		}
-
 		[Fact]
 		public void ChromeClientLogsConsoleMessagesAndAnswersQuotaRequests ()
 		{
 			using (var phone = new Phone ()) {
 				phone.Device.PageConsole ("hello from the page");
 				Assert.True (phone.Logged ("OnConsoleMessage: message:hello from the page"));
-				var chrome = phone.Main.WebChromeClient;
-				var quota = new Quota ();
-				chrome.OnExceededDatabaseQuota (phone.Main.Url, "db", 100, 5000, 100, quota);
-				Assert.Equal (5000, quota.Value);
-				chrome.OnReachedMaxAppCacheSize (7000, 100, quota);
-				Assert.Equal (0, quota.Value);
+				phone.Device.DatabaseQuota (5000);
+				Assert.True (phone.Logged ("database quota now 5000"));
+				phone.Device.AppCacheQuota (7000);
+				Assert.True (phone.Logged ("app cache quota now 7000"));
 			}
 		}
 	}
