@@ -166,6 +166,7 @@ namespace com.evrenia.roedroid
 					{
 						s.Append(line);
 					}
+					r.Close();
 					result = new Java.Lang.String(s.ToString());
 				}
 				ResponseData = s.ToString();
@@ -174,6 +175,7 @@ namespace com.evrenia.roedroid
 				dic2["responseCode"] = ResponseCode.ToString();
 				dic2["response"] = ResponseData;
 				Log.Event(Log.EventTypeEnum.API, this, dic2);
+				urlConn.Disconnect();
 			}
 			catch (System.Exception ex)
 			{

@@ -142,8 +142,8 @@ namespace com.evrenia.roedroid
 		}
 		
 		/// <summary>
-		/// int.Parse and Boolean.Parse throw on a missing or malformed id or sound. Only errors
-		/// from GenerateNotification are caught here.
+		/// A missing or malformed id gives id 0, and a missing or malformed sound gives no sound.
+		/// Only errors from GenerateNotification are caught here.
 		/// </summary>
 		void HandleMessage(Intent intent)
 		{
@@ -154,8 +154,8 @@ namespace com.evrenia.roedroid
 			if (title == null) title = this.GetString(Resource.String.ROE);
 			string msg = (intent.GetStringExtra("msg"));     // notification message
 			string action = intent.GetStringExtra("action");
-			int id = int.Parse(intent.GetStringExtra("id"));
-			bool sound = Boolean.Parse(intent.GetStringExtra("sound"));
+			int id; int.TryParse(intent.GetStringExtra("id"), out id);
+			bool sound; Boolean.TryParse(intent.GetStringExtra("sound"), out sound);
 			string attacktime = intent.GetStringExtra("attacktime");
 			try
 			{
@@ -195,9 +195,8 @@ namespace com.evrenia.roedroid
 			// The server's action and attacktime are passed through to MainActivity.
 			notificationIntent.SetAction(action);
 			notificationIntent.PutExtra("attacktime", attacktime);
-			// With request code 0 and no flags, an existing matching PendingIntent is returned and
-			// keeps its earlier extras.
-			PendingIntent contentIntent        = PendingIntent.GetActivity(this, 0, notificationIntent, 0);
+			// One PendingIntent per notification id, and UpdateCurrent gives it this message's extras.
+			PendingIntent contentIntent        = PendingIntent.GetActivity(this, id, notificationIntent, PendingIntentFlags.UpdateCurrent);
 
 			notification.SetLatestEventInfo(this, title, text, contentIntent);
 			// AutoCancel removes the notification when it is tapped.

@@ -249,7 +249,8 @@ namespace com.evrenia.roedroid {
         }
 
 		public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, string url) {
-			url = url.ToLower ();
+			// Matched in lower case; the url itself is loaded, opened and parsed as it came.
+			string lowerUrl = url.ToLower ();
 			Log.Info(this, string.Format("ShouldOverrideUrlLoading:{0}", url));
 
 			#region handle login/logout stuff
@@ -264,7 +265,7 @@ namespace com.evrenia.roedroid {
 			#region fix FB for msgs or alliances
 
 			// fix FB for msgs or alliances
-			if (url.Contains ("www.facebook.com")) {
+			if (lowerUrl.Contains ("www.facebook.com")) {
 				url = url.Replace ("www.facebook.com", "m.facebook.com");
 				view.LoadUrl (url);
 				return true;
@@ -283,7 +284,7 @@ namespace com.evrenia.roedroid {
 
 			#region Apps
 
-			if (url.Contains ("market://")) {
+			if (lowerUrl.Contains ("market://")) {
 				Main.OpenUrlInBrowser (url);
 				return true;
 			}
@@ -556,15 +557,17 @@ namespace com.evrenia.roedroid {
 		    Log.Toast(string.Format("ROERequest: {0}", roeRequestUrl));
 
 		    var result = true;
-			roeRequestUrl = roeRequestUrl.ToLower ();
 
+			// Uri.Host gives the request name in lower case, and the keys match in any case; the
+			// values keep theirs.
 			var uri = new Uri (roeRequestUrl);
 			string url = uri.ParseUrl ();
 			Log.Info(typeof(ROERequest).Name, string.Format("ProcessROERequest: url: {0}", url));
 
 		    var values = uri.ParseQueryString().ToDictionary(
 		        kvp => kvp.Key, 
-		        kvp => kvp.Value
+		        kvp => kvp.Value,
+		        StringComparer.OrdinalIgnoreCase
 		    );
 		    Log.Info(typeof(ROERequest).Name, string.Format("ProcessROERequest: values: {0}", values));
 
@@ -573,8 +576,8 @@ namespace com.evrenia.roedroid {
 					main.Restart();
 					break;
 			    case "login":
-			        var val = values["type"];
-			        var page = values["page"];
+			        var val = values.ContainsKey("type") ? values["type"] : null;
+			        var page = values.ContainsKey("page") ? values["page"] : null;
 
 			        if (val != null) {
 			            Settings.LoginType = val;

@@ -171,7 +171,7 @@ namespace com.evrenia.roedroid
 		public static string GetActRecUrl (string email)
 		{
             return String.Format("{0}droidactrec&eml={1}&uid={2}", 
-				ApiUrl, email, UId);			
+				ApiUrl, Uri.EscapeDataString (email), UId);			
 		}
 
 		// SetNotifications

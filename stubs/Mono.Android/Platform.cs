@@ -363,6 +363,7 @@ namespace Java.IO
 		readonly InputStreamReader _in;
 		public BufferedReader (InputStreamReader reader) { _in = reader; }
 		public string ReadLine () { return _in.Reader.ReadLine (); }
+		public void Close () { _in.Reader.Dispose (); }
 	}
 }
 
@@ -452,6 +453,7 @@ namespace Java.Net
 		public HttpStatus ResponseCode { get { return (HttpStatus)(int)Response.StatusCode; } }
 		public string ResponseMessage { get { return Response.ReasonPhrase; } }
 		public System.IO.Stream InputStream { get { return Response.Content.ReadAsStream (); } }
+		public void Disconnect () { _response?.Dispose (); }
 	}
 }
 

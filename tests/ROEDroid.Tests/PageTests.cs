@@ -12,14 +12,17 @@ namespace ROEDroid.Tests
 		public void LoginRequestOpensTheStartPageAndReloginRestarts ()
 		{
 			using (var phone = new Phone ()) {
-				phone.Device.Link ("roe://login?type=fb&page=mobilemain.aspx");
-				Assert.Equal (string.Format ("http://{0}/mobilemain.aspx?lt=fb&uid={1}&tz={2}", phone.HostPort, Settings.UId, Settings.GetTZOffset ()), phone.Main.Url);
+				phone.Device.Link ("roe://login?page=x");
+				Assert.Empty (phone.Device.Crashes);
+				Assert.EndsWith ("/chooselogintype.aspx", phone.Main.Url);
+				phone.Device.Link ("roe://login?Type=fb&page=MobileMain.aspx");
+				Assert.Equal (string.Format ("http://{0}/MobileMain.aspx?lt=fb&uid={1}&tz={2}", phone.HostPort, Settings.UId, Settings.GetTZOffset ()), phone.Main.Url);
 				Assert.Equal ("fb", Settings.LoginType);
 				var before = phone.Device.Top;
 				phone.Device.Link ("roe://relogin");
 				Assert.NotSame (before, phone.Device.Top);
 				Assert.Single (phone.Device.Stack);
-				Assert.Contains ("/mobilemain.aspx?lt=fb", phone.Main.Url);
+				Assert.Contains ("/MobileMain.aspx?lt=fb", phone.Main.Url);
 			}
 		}
 
@@ -31,11 +34,11 @@ namespace ROEDroid.Tests
 				phone.Device.Link (url + "/village.aspx");
 				Assert.Equal (url + "/village.aspx", phone.Main.Url);
 				phone.Device.Link ("market://details?id=other.app");
-				phone.Device.Link ("http://elsewhere.example/page");
-				Assert.Equal (new [] { "market://details?id=other.app", "http://elsewhere.example/page" }, phone.Device.Opened);
+				phone.Device.Link ("http://elsewhere.example/Page?T=AbC");
+				Assert.Equal (new [] { "market://details?id=other.app", "http://elsewhere.example/Page?T=AbC" }, phone.Device.Opened);
 				phone.Device.Online = false;
-				phone.Device.Link ("https://www.facebook.com/groups");
-				Assert.Equal ("https://m.facebook.com/groups", phone.Main.Url);
+				phone.Device.Link ("https://www.facebook.com/Groups");
+				Assert.Equal ("https://m.facebook.com/Groups", phone.Main.Url);
 				phone.Device.Open (url + "/popup.aspx");
 				phone.Device.Link (url + "/LoginToRealm.aspx?r=1");
 				Assert.Single (phone.Device.Views ().OfType<ROEWebView> ());

@@ -12,9 +12,9 @@ namespace ROEDroid.Tests
 		public void AccountRecoveryPostsTheEmailWithTheDeviceIdAndSessionCookie ()
 		{
 			using (var phone = new Phone ()) {
-				phone.Device.Js ("actrec", "a@b.example");
+				phone.Device.Js ("actrec", "a+b&c@b.example");
 				var post = phone.Requests.Single (r => r.StartsWith ("POST"));
-				Assert.StartsWith (string.Format ("POST /deviceapi.aspx?fn=droidactrec&eml=a@b.example&uid={0} uid:{0} Cookie:session=", Settings.UId), post);
+				Assert.StartsWith (string.Format ("POST /deviceapi.aspx?fn=droidactrec&eml=a%2Bb%26c%40b.example&uid={0} uid:{0} Cookie:session=", Settings.UId), post);
 			}
 		}
 
@@ -50,16 +50,17 @@ namespace ROEDroid.Tests
 				var n = phone.Device.Notifications [7];
 				Assert.Equal (("Attack", "Your village is attacked", NotificationDefaults.All), (n.Title, n.Text, n.Defaults));
 				Assert.True (n.Flags.HasFlag (NotificationFlags.AutoCancel));
-				phone.Device.Push (new System.Collections.Generic.Dictionary<string, string> { { "msg", "Second" }, { "id", "7" }, { "sound", "false" }, { "action", "attack" } });
+				phone.Device.Push (new System.Collections.Generic.Dictionary<string, string> { { "msg", "Second" }, { "id", "7" }, { "sound", "false" }, { "action", "attack" }, { "attacktime", "13:00" } });
 				Assert.Equal ("ROEDroid", phone.Device.Notifications.Single ().Value.Title);
-				phone.Device.Push (new System.Collections.Generic.Dictionary<string, string> { { "msg", "no id" }, { "sound", "true" } });
-				Assert.IsType<System.ArgumentNullException> (phone.Device.Crashes.Single ());
-				Assert.DoesNotContain ("wake lock held", phone.Device.Screen ());
 
 				phone.Device.TapNotification (7);
 				Assert.Same (main, phone.Device.Stack.Single ());
-				Assert.True (phone.Logged ("OnNewIntent: action:attack attacktime:12:00"));
+				Assert.True (phone.Logged ("OnNewIntent: action:attack attacktime:13:00"));
 				Assert.Empty (phone.Device.Notifications);
+				phone.Device.Push (new System.Collections.Generic.Dictionary<string, string> { { "msg", "no id" } });
+				Assert.Equal (("no id", (NotificationDefaults)0), (phone.Device.Notifications [0].Text, phone.Device.Notifications [0].Defaults));
+				Assert.Empty (phone.Device.Crashes);
+				Assert.DoesNotContain ("wake lock held", phone.Device.Screen ());
 			}
 		}
 
