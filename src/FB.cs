@@ -54,7 +54,7 @@ namespace com.evrenia.roedroid
 		/// <summary>
 		/// Uses the cached handles from the singleton.
 		/// </summary>
-		protected void _PublicInstallAync(Context ctx, Java.Lang.String applicationId)
+		protected void _PublishInstallAsync(Context ctx, Java.Lang.String applicationId)
 		{
 			try {
 				JNIEnv.CallStaticVoidMethod(
@@ -66,7 +66,7 @@ namespace com.evrenia.roedroid
 			}
 			catch(System.Exception ex)
 			{
-				Log.Error(Log.ErrorClassEnum.FACEBOOK, this, "FB: Settings:publicInstallAync", ex);
+				Log.Error(Log.ErrorClassEnum.FACEBOOK, this, "FB: Settings:publishInstallAsync", ex);
 			}
 		}
 
@@ -98,9 +98,9 @@ namespace com.evrenia.roedroid
 			}
 		}
 
-		public static void PublicInstallAync(Context ctx)
+		public static void PublishInstallAsync(Context ctx)
 		{
-			FB.Instance._PublicInstallAync(ctx, new Java.Lang.String(CONFIG.FBAPPID));
+			FB.Instance._PublishInstallAsync(ctx, new Java.Lang.String(CONFIG.FBAPPID));
 		}
 
 		public static void LogPurchase(Context ctx, BigDecimal purchaseAmount, Currency currency, Bundle parameters)
@@ -111,9 +111,9 @@ namespace com.evrenia.roedroid
 		/// <summary>
 		/// The _Stg variants send the staging app id and token in place of the production ones.
 		/// </summary>
-		public static void PublicInstallAync_Stg(Context ctx)
+		public static void PublishInstallAsync_Stg(Context ctx)
 		{
-			FB.Instance._PublicInstallAync(ctx, new Java.Lang.String(CONFIG.FBSTGAPPID));
+			FB.Instance._PublishInstallAsync(ctx, new Java.Lang.String(CONFIG.FBSTGAPPID));
 		}
 
 		public static void LogPurchase_Stg(Context ctx, BigDecimal purchaseAmount, Currency currency, Bundle parameters)

@@ -670,9 +670,9 @@ namespace com.evrenia.roedroid {
 			_serviceConnection.Connect ();
 
 			if (Settings.Target == Settings.TargetEnum.Staging) {
-				FB.PublicInstallAync_Stg (this);
+				FB.PublishInstallAsync_Stg (this);
 			} else {
-				FB.PublicInstallAync (this);
+				FB.PublishInstallAsync (this);
 			}
 
 			if (Settings.Music) {
