@@ -145,7 +145,7 @@ namespace com.evrenia.roedroid
 				try
 				{
 					// Same gain on both channels, priority 1, no loop, normal rate.
-					if (_soundPool != null) _soundPool.Play(_sfxs[sfx].SoundId, Volume, Volume, 1, 0, 1.0f);
+					if (_soundPool != null) _soundPool.Play(_sfxs[sfx].SoundId, Volume, Volume, 1, 0, RATE);
 				}
 				catch (System.Exception ex)
 				{
