@@ -129,12 +129,9 @@ namespace com.evrenia.roedroid
 				URL url = new URL(URL);
 				Java.Net.HttpURLConnection urlConn = (Java.Net.HttpURLConnection)url.OpenConnection();
 					
-				// The request body is built from an empty string. The call's data travels in the
-				// URL and the uid and Cookie headers.
-				System.Text.StringBuilder b = new System.Text.StringBuilder();
-				string x = "";
-				b.Append(x.ToString());
-				byte[] data = Util.GetBytes(b.ToString());
+				// The request body is empty. The call's data travels in the URL and the uid and
+				// Cookie headers.
+				byte[] data = Util.GetBytes("");
 
 				urlConn.DoInput = true;
 				urlConn.DoOutput = true;
@@ -167,7 +164,6 @@ namespace com.evrenia.roedroid
 						s.Append(line);
 					}
 					r.Close();
-					result = new Java.Lang.String(s.ToString());
 				}
 				ResponseData = s.ToString();
 				result = new Java.Lang.String(ResponseData);

@@ -120,24 +120,21 @@ namespace com.evrenia.roedroid
 			
 			if(registration != null)
 			{
-				var x = string.Format("Registered: {0}", registration);
-				Log.Toast(x);
+				Log.Toast(string.Format("Registered: {0}", registration));
 				Log.Event(Log.EventTypeEnum.NOTIF, this, string.Format("Registered: id:{0}",registration));
 				Settings.SetNotifications(true, registration);
 			}
 			if(unregistered != null)
 			{
-				var x = string.Format("Unregistered");
-				Log.Toast(x);
+				Log.Toast("Unregistered");
 				Settings.SetNotifications(false, "");
-				Log.Event(Log.EventTypeEnum.NOTIF, this, string.Format("Unregistered"));
+				Log.Event(Log.EventTypeEnum.NOTIF, this, "Unregistered");
 				Settings.SetNotifications(false, "");
 			}
 			if(error != null)
 			{
 				Log.Error(Log.ErrorClassEnum.NOTIF, this, "HandleRegistration", string.Format("Registration Failed: {0}", error));
-				var x = string.Format("Registration Failed: {0}", error);
-				Log.Toast(x);
+				Log.Toast(string.Format("Registration Failed: {0}", error));
 			}
 		}
 		
@@ -148,11 +145,11 @@ namespace com.evrenia.roedroid
 		void HandleMessage(Intent intent)
 		{
 			// Extract the payload from the message
-			string time = (intent.GetStringExtra("time"));  // current system time of cloud
+			string time = intent.GetStringExtra("time");  // current system time of cloud
 			string title = intent.GetStringExtra("title");
 			// Falls back to the app name when no title is sent.
 			if (title == null) title = this.GetString(Resource.String.ROE);
-			string msg = (intent.GetStringExtra("msg"));     // notification message
+			string msg = intent.GetStringExtra("msg");     // notification message
 			string action = intent.GetStringExtra("action");
 			int id; int.TryParse(intent.GetStringExtra("id"), out id);
 			bool sound; Boolean.TryParse(intent.GetStringExtra("sound"), out sound);

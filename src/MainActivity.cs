@@ -85,7 +85,7 @@ namespace com.evrenia.roedroid {
 			try {
 
 				Log.Info (this, string.Format ("OnCreateWindow: view:{0} view.id:{1}",
-                    ((object)view).GetType(), view.Id));
+                    view.GetType(), view.Id));
 
                 ROEWebView newView = Main.NewWebView ();
 
