@@ -93,12 +93,12 @@ namespace com.evrenia.roedroid
         /// </summary>
         public static void Error(ErrorClassEnum errorClass, object cls, string message, string exception)
         {
-                string x = string.Format("target:{0} user:{1} src:{2}: ",
+                string prefix = string.Format("target:{0} user:{1} src:{2}: ",
                   Settings.Target.ToString(),
                   Settings.UId,
                   ToClassName(cls)
                 );
-                global::Android.Util.Log.Error("ROEDroid", string.Format("{0}{1} {2}", x, message, exception));
+                global::Android.Util.Log.Error("ROEDroid", string.Format("{0}{1} {2}", prefix, message, exception));
         }
 
         /// <summary>
